@@ -12,6 +12,16 @@ public static class Program {
 	}
 
 	public static void Run(TextReader input) {
+		Start();
+		string line;
+		while ((line = input.ReadLine()) != null) {
+			Play(line.Trim());
+		}
+		painter.SendMessage("OnDisable");
+	}
+
+	// an empty scene, then the painter's own
+	public static void Start() {
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		foreach (GameObject g in GameObject.FindObjectsOfType<GameObject>()) {
 			GameObject.DestroyImmediate(g);
@@ -22,12 +32,6 @@ public static class Program {
 		Time.frameCount = 0;
 		BuildScene();
 		painter.SendMessage("Awake");
-
-		string line;
-		while ((line = input.ReadLine()) != null) {
-			Play(line.Trim());
-		}
-		painter.SendMessage("OnDisable");
 	}
 
 	private static void BuildScene() {
@@ -89,7 +93,7 @@ public static class Program {
 		return g;
 	}
 
-	private static void Play(string line) {
+	public static void Play(string line) {
 		string[] w = line.Split(' ', 2);
 		string rest = w.Length > 1 ? w[1] : string.Empty;
 		string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
