@@ -32,6 +32,8 @@ public static class Program {
 		Time.frameCount = 0;
 		BuildScene();
 		painter.SendMessage("Awake");
+		// the engine draws the GUI once before any input reaches it
+		Frame(NewEvent(EventType.Repaint));
 	}
 
 	private static void BuildScene() {

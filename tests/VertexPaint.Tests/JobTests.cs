@@ -65,6 +65,7 @@ public class JobTests {
 		Type(strokeRight);
 		Assert.True(At(0, 0).r > 0.51f);
 		Assert.Equal(0.5f, At(0, 0).g, 4);
+		Assert.Equal(0.5f, At(-10, 0).g, 4);
 		Assert.Equal(0.5f, At(-40, -40).r);
 		Assert.Equal(0.5f, At(30, 0).r);
 	}
@@ -278,7 +279,7 @@ public class JobTests {
 		// zoomed in, the plane lies under the panel too
 		Type("keydown LeftAlt", "scroll -100", "keyup LeftAlt", "wait 60", "move 500 360");
 		Assert.False(cursor.renderer.enabled);
-		Type("down 500 360", "drag 540 300", "drag 550 200", "up 550 200", "key X", "key 2", "key C", "key R", "wait 60");
+		Type("down 500 360", "drag 540 300", "drag 550 200", "up 550 200", "key X", "key Alpha2", "key C", "key R", "wait 60");
 		Assert.Equal(10, Camera.main.orthographicSize, 1);
 		Assert.Contains("Paint Mode (Key 1,2,3): Directional\n[ ] Erase flow mode (X)\n", Type("show"));
 		Assert.Equal(0.5f, At(-15, -5).r);
