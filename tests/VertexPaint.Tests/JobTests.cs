@@ -70,12 +70,16 @@ public class JobTests {
 		Assert.Equal(0.5f, At(30, 0).r);
 	}
 
+	// the brush held still at world (0, 0), then at (0, 25) with Shift
+	private static void HoldBrush(string key) {
+		Program.Start();
+		Type("slider 1 1", "move 920 360", "key " + key, "down 920 360", "wait 10", "up 920 360",
+			"move 920 540", "keydown LeftShift", "down 920 540", "wait 10", "up 920 540", "keyup LeftShift");
+	}
+
 	[Fact]
 	public void PinchInflateBrushAirbrushesAwayFromTheCentreAndTowardsItWithShift() {
-		Program.Start();
-		// held still at world (0, 0), then at (0, 25) with Shift
-		Type("slider 1 1", "move 920 360", "key Alpha2", "down 920 360", "wait 10", "up 920 360",
-			"move 920 540", "keydown LeftShift", "down 920 540", "wait 10", "up 920 540", "keyup LeftShift");
+		HoldBrush("Alpha2");
 		Assert.True(At(5, 0).r > 0.55f);
 		Assert.True(At(-5, 0).r < 0.45f);
 		Assert.True(At(0, 5).g > 0.55f);
@@ -86,9 +90,7 @@ public class JobTests {
 
 	[Fact]
 	public void VortexBrushSwirlsTheOtherWayWithShift() {
-		Program.Start();
-		Type("slider 1 1", "move 920 360", "key Alpha3", "down 920 360", "wait 10", "up 920 360",
-			"move 920 540", "keydown LeftShift", "down 920 540", "wait 10", "up 920 540", "keyup LeftShift");
+		HoldBrush("Alpha3");
 		Assert.True(At(0, 5).r > 0.55f);
 		Assert.True(At(5, 0).g < 0.45f);
 		Assert.True(At(0, 30).r < 0.45f);
