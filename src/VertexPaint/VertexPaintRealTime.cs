@@ -404,7 +404,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		userTexturePath = GUILayout.TextField (userTexturePath);
 		if (GUILayout.Button("Load Custom Tiling Texture", GUILayout.Height(40))) {
 			Texture2D t = LoadUserTexture(userTexturePath);
-			targetObject.renderer.material.mainTexture = t;
+			oldMat.mainTexture = t;
 		}
 		GUILayout.BeginHorizontal(GUILayout.Width(100));
 		GUILayout.Label("Tiling");

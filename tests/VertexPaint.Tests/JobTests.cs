@@ -212,6 +212,13 @@ public class JobTests {
 		Type("text 2 " + file, "click Load Custom Tiling Texture");
 		Assert.Equal(8, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture.width);
 		Assert.Equal(2, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture.height);
+		// the texture stays through the vertex colour preview, and one loaded under it shows after it
+		Texture first = Plane.GetComponent<Renderer>().sharedMaterial.mainTexture;
+		Type("move 920 360", "key C", "key C");
+		Assert.Same(first, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture);
+		Type("key C", "click Load Custom Tiling Texture", "key C");
+		Assert.NotSame(first, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture);
+		Assert.Equal(8, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture.width);
 		Assert.Contains("text 3: 4\n", Type("text 3 many", "show"));
 		Assert.Contains("text 3: 16\n", Type("text 3 40", "show"));
 		File.Delete(file);
