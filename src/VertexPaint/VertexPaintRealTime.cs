@@ -830,10 +830,6 @@ public class VertexPaintRealTime : MonoBehaviour {
 					}
 				
 				}
-				
-				if (e.isMouse && e.button == 0 && e.type == EventType.MouseUp) {
-					airBrushActive = false;
-				}
 			}
 			// End Paint
 			#endregion
@@ -844,6 +840,10 @@ public class VertexPaintRealTime : MonoBehaviour {
 			arrowsPinchInflate.localScale = Vector3.zero;
 			arrowsVortexCW.localScale = Vector3.zero;
 			arrowsVortexCCW.localScale = Vector3.zero;
+		}
+		
+		if (e.isMouse && e.button == 0 && e.type == EventType.MouseUp) {
+			airBrushActive = false;
 		}
 		
 	

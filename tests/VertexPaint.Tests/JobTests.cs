@@ -86,6 +86,9 @@ public class JobTests {
 		Assert.True(At(5, 25).r < 0.45f);
 		Assert.True(At(0, 30).g < 0.45f);
 		Assert.Equal(0.5f, At(30, 0).r);
+		// let go over the panel, the brush stops too
+		Type("down 920 360", "drag 400 360", "up 400 360", "move 1100 360", "wait 10");
+		Assert.Equal(0.5f, At(30, 0).r);
 	}
 
 	[Fact]
