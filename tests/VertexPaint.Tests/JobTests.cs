@@ -212,16 +212,17 @@ public class JobTests {
 		Assert.Contains("ArgumentException", error);
 		Assert.Contains("[Load Custom Tiling Texture]", error);
 		string file = WritePng();
+		Renderer renderer = Plane.GetComponent<Renderer>();
 		Type("text 2 " + file, "click Load Custom Tiling Texture");
-		Assert.Equal(8, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture.width);
-		Assert.Equal(2, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture.height);
+		Assert.Equal(8, renderer.sharedMaterial.mainTexture.width);
+		Assert.Equal(2, renderer.sharedMaterial.mainTexture.height);
 		// the texture stays through the vertex colour preview, and one loaded under it shows after it
-		Texture first = Plane.GetComponent<Renderer>().sharedMaterial.mainTexture;
+		Texture first = renderer.sharedMaterial.mainTexture;
 		Type("move 920 360", "key C", "key C");
-		Assert.Same(first, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture);
+		Assert.Same(first, renderer.sharedMaterial.mainTexture);
 		Type("key C", "click Load Custom Tiling Texture", "key C");
-		Assert.NotSame(first, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture);
-		Assert.Equal(8, Plane.GetComponent<Renderer>().sharedMaterial.mainTexture.width);
+		Assert.NotSame(first, renderer.sharedMaterial.mainTexture);
+		Assert.Equal(8, renderer.sharedMaterial.mainTexture.width);
 		Assert.Contains("text 3: 4\n", Type("text 3 many", "show"));
 		Assert.Contains("text 3: 16\n", Type("text 3 40", "show"));
 		File.Delete(file);
