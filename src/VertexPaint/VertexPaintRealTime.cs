@@ -189,8 +189,8 @@ public class VertexPaintRealTime : MonoBehaviour {
 		#region Vertex Paint Init
 		// If not hooked up to cursor
 		if(cursor == null) {
-			cursor = (GameObject.Find("Cursor")as GameObject).transform;
-			cursorStrength = (GameObject.Find("CursorStrength") as GameObject).transform;
+			cursor = GameObject.Find("Cursor").transform;
+			cursorStrength = GameObject.Find("CursorStrength").transform;
 		}
 		// Resize the "Scene View" to 1:1 ratio so that it fits the texture
 		Camera.main.pixelRect = new Rect((Screen.width-Screen.height),0,Screen.width,Screen.height);
@@ -274,11 +274,11 @@ public class VertexPaintRealTime : MonoBehaviour {
 		// Invert inflate/pinch brush if hot keys for inflating for inverting front/back directions
 		if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) {
 			foreach (Transform t in arrowsPinchInflate) {
-				t.transform.localScale = new Vector3(0.1f,0.1f,0.1f);
+				t.localScale = new Vector3(0.1f,0.1f,0.1f);
 			}
 		} else {
 			foreach (Transform t in arrowsPinchInflate) {
-				t.transform.localScale = new Vector3(0.1f,0.1f,-0.1f);
+				t.localScale = new Vector3(0.1f,0.1f,-0.1f);
 			}
 		}
 	}
@@ -482,8 +482,8 @@ public class VertexPaintRealTime : MonoBehaviour {
 		mat.SetPass(0);
 		GL.Begin(GL.LINES);
 		for (int i = 0; i < vertices.Length; i ++) {
-			Vector3 v = targetObject.transform.TransformPoint(vertices[i]);
-			Vector3 n = targetObject.transform.TransformDirection(normals[i]);
+			Vector3 v = targetObject.TransformPoint(vertices[i]);
+			Vector3 n = targetObject.TransformDirection(normals[i]);
 			
 			Vector3 off = new Vector3(colors[i].r, 0, colors[i].g) * 2 - Vector3.one; // remap [0,1] to [-1,1]
 			off *= flowLineScale;
@@ -518,7 +518,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 			foreach (Vector3 d in delta) {
 				avg += d;
 			}
-			avg = avg / (float)smoothing;
+			avg = avg / smoothing;
 			avg.y = 0;
 			
 			avg *= 25* Time.deltaTime;
@@ -529,8 +529,8 @@ public class VertexPaintRealTime : MonoBehaviour {
 		}
 		float sqrBrushRadius = brushRadius*brushRadius;
 		for (int i = 0; i < vertices.Length; i ++) {
-			Vector3 v = targetObject.transform.TransformPoint(vertices[i]);
-			Vector3 nr = targetObject.transform.TransformDirection(normals[i]);
+			Vector3 v = targetObject.TransformPoint(vertices[i]);
+			Vector3 nr = targetObject.TransformDirection(normals[i]);
 			float sqrMag = (v - pos).sqrMagnitude;
 			
 			if(sqrMag <= sqrBrushRadius) {
