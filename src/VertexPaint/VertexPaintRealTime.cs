@@ -328,7 +328,6 @@ public class VertexPaintRealTime : MonoBehaviour {
 		
 		// IF WE ARE OUT OF DATE
 		if (needUpdate) {
-			string[] latestvn = latestVersionNumber.Split(new char[]{'.'});
 			if (GUILayout.Button("NEW VERSION (" + latestVersionNumber + ") AVAILABLE.\nClick to visit page\n" + "\n(" + updateURL + ")", GUILayout.Height(90))) {
 				Application.OpenURL(updateURL+"?ref=Update");
 			}
@@ -361,8 +360,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		previewVertexColors = GUILayout.Toggle(previewVertexColors, "Show VertColor (C)");
 		
 		// fill flow map
-		string s = "Clear flow map (flood fill)";
-		if (GUILayout.Button(s, GUILayout.Height(50))) {
+		if (GUILayout.Button("Clear flow map (flood fill)", GUILayout.Height(50))) {
 			RegisterUndo();
 			ClearFlowMap();
 		}
@@ -403,8 +401,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		GUILayout.Label ("Custom Texture Path:");
 		userTexturePath = GUILayout.TextField (userTexturePath);
 		if (GUILayout.Button("Load Custom Tiling Texture", GUILayout.Height(40))) {
-			Texture2D t = LoadUserTexture(userTexturePath);
-			oldMat.mainTexture = t;
+			oldMat.mainTexture = LoadUserTexture(userTexturePath);
 		}
 		GUILayout.BeginHorizontal(GUILayout.Width(100));
 		GUILayout.Label("Tiling");
@@ -419,8 +416,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		GUILayout.Label("Overlay Texture Path:");
 		overlayTexturePath = GUILayout.TextField (overlayTexturePath);
 		if (GUILayout.Button("Load Overlay Texture", GUILayout.Height(40))) {
-			Texture2D t = LoadUserTexture(overlayTexturePath);
-			overlayObject.renderer.material.mainTexture = t;
+			overlayObject.renderer.material.mainTexture = LoadUserTexture(overlayTexturePath);
 		}
 		if (overlayObject.renderer.sharedMaterial.mainTexture != null) {
 			GUILayout.Label("Overlay Texture Opacity: "+ (overlayAlpha*100).ToString());
@@ -438,8 +434,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 			Application.OpenURL("mailto:support@flowpainter.example?Subject=FlowMap%20Painter%20Feedback/Support");
 		}
 		if (GUILayout.Button("?", GUILayout.Width(32), GUILayout.Height(32)) ) {
-			string docPath = path;
-			docPath = Regex.Replace(docPath, "[^/]*$", string.Empty);
+			string docPath = Regex.Replace(path, "[^/]*$", string.Empty);
 			docPath = Regex.Replace(docPath, "[^/]*$", "readme.txt");
 			Application.OpenURL(docPath);
 			Debug.Log(docPath);
@@ -466,8 +461,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		}
 		
 		if (targetObject.renderer.sharedMaterial == vertexColorMat) {
-			Vector3 col = new Vector3(1,1,0);
-			targetObject.renderer.sharedMaterial.SetVector("cRGB", col);
+			targetObject.renderer.sharedMaterial.SetVector("cRGB", new Vector3(1,1,0));
 			targetObject.renderer.sharedMaterial.SetFloat("showAlpha",0f);
 		}
 	}
@@ -507,7 +501,6 @@ public class VertexPaintRealTime : MonoBehaviour {
 	// pos = world position of the hit, n = hit normal
 	private void PaintVertices (Vector3 pos, Vector3 n, float strength, float brushRadius) {
 		Vector3[] vertices = m.mesh.vertices;
-		Vector3[] normals = m.mesh.normals;
 		Color[] colors = m.mesh.colors;
 		
 		if (modeType == modeTypes.FlowMapPaint) {
@@ -530,15 +523,13 @@ public class VertexPaintRealTime : MonoBehaviour {
 		float sqrBrushRadius = brushRadius*brushRadius;
 		for (int i = 0; i < vertices.Length; i ++) {
 			Vector3 v = targetObject.TransformPoint(vertices[i]);
-			Vector3 nr = targetObject.TransformDirection(normals[i]);
 			float sqrMag = (v - pos).sqrMagnitude;
 			
 			if(sqrMag <= sqrBrushRadius) {
 				// calculate the brush effect percentage
 				float dist = Mathf.Sqrt(sqrMag);
 				float lerp = dist/brushRadius;
-				float s = 1;
-				float lerpValue = s * Mathf.Clamp01(falloff.Evaluate(lerp))*strength;
+				float lerpValue = Mathf.Clamp01(falloff.Evaluate(lerp))*strength;
 				
 				// erase flow map
 				if (eraseFlow) {
