@@ -193,7 +193,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 			cursorStrength = GameObject.Find("CursorStrength").transform;
 		}
 		// Resize the "Scene View" to 1:1 ratio so that it fits the texture
-		Camera.main.pixelRect = new Rect((Screen.width-Screen.height),0,Screen.width,Screen.height);
+		Camera.main.pixelRect = new Rect(Screen.width-Screen.height,0,Screen.width,Screen.height);
 		#endregion
 		
 		// Texture baking
@@ -324,7 +324,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		GUILayout.EndArea();
 
 		// DISPLAY EDITOR INTERFACE
-		GUILayout.BeginArea(new Rect((20), 20, (Screen.width-Screen.height - 50), Screen.height));
+		GUILayout.BeginArea(new Rect(20, 20, Screen.width-Screen.height - 50, Screen.height));
 		
 		// IF WE ARE OUT OF DATE
 		if (needUpdate) {
@@ -378,7 +378,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		
 		// Texture folder path
 		GUILayout.Label ("Save to:");
-		path = GUILayout.TextField (path, GUILayout.MaxWidth((Screen.width-Screen.height - 50)));
+		path = GUILayout.TextField (path, GUILayout.MaxWidth(Screen.width-Screen.height - 50));
 		
 		// Texture name
 		GUILayout.BeginHorizontal();
@@ -425,7 +425,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		}
 		GUILayout.EndArea();
 		
-		GUILayout.BeginArea(new Rect((20), (Screen.height)-70,(Screen.width-Screen.height - 50), 40));
+		GUILayout.BeginArea(new Rect(20, Screen.height-70,Screen.width-Screen.height - 50, 40));
 		GUILayout.BeginHorizontal();
 		
 		GUILayout.Label ("Flowmap Painter v"+versionNumber + "\nJordan Blake");
