@@ -631,7 +631,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 				}
 				
 				if (e.type == EventType.ScrollWheel) {
-					strength = Mathf.Clamp(strength - e.delta.y/100, 0.01f, 1);
+					strength = Mathf.Clamp(strength - e.delta.y/100, 0.01f, maxStrength);
 				}
 			}
 		}
