@@ -37,7 +37,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 	private float maxStrength = 1f;
 	
 	public Transform targetObject; // the object to paint on
-	private MeshFilter m; // target mesh of object
+	private MeshFilter meshFilter; // target mesh of object
 	private MeshCollider mc; // mesh collider
 	private RaycastHit hit; // hit registers
 	private Vector3 mousePos; // 3D ray from cursor
@@ -131,7 +131,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		
 		while (undoCurrentStep < undoColors.Count -1){undoColors.RemoveAt(undoColors.Count-1); }
 		
-		undoColors.Add (m.mesh.colors);
+		undoColors.Add (meshFilter.mesh.colors);
 		undoCurrentStep = undoColors.Count - 1;
 		
 	}
@@ -139,7 +139,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 	// undo to previous state
 	private void PerformUndo() {
 		if (undoCurrentStep > -1) {
-			m.mesh.colors = undoColors[undoCurrentStep];
+			meshFilter.mesh.colors = undoColors[undoCurrentStep];
 			undoCurrentStep --;
 		}
 	}
@@ -148,7 +148,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 	private void PerformRedo() {
 		if (undoCurrentStep < undoColors.Count - 1) {
 			undoCurrentStep++;
-			m.mesh.colors = undoColors[undoCurrentStep];
+			meshFilter.mesh.colors = undoColors[undoCurrentStep];
 		}
 	}
 	
@@ -176,7 +176,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 		undoMaxSteps = 50;
 		
 		// grab mesh filter data from target object
-		m = targetObject.GetComponent<MeshFilter>();
+		meshFilter = targetObject.GetComponent<MeshFilter>();
 		
 		// create smoothing array to smooth out user drag-paint
 		smoothing = 10;
@@ -467,9 +467,9 @@ public class VertexPaintRealTime : MonoBehaviour {
 	}
 	
 	private void ShowFlowNormals() {
-		Vector3[] vertices = m.mesh.vertices;
-		Vector3[] normals = m.mesh.normals;
-		Color[] colors = m.mesh.colors;
+		Vector3[] vertices = meshFilter.mesh.vertices;
+		Vector3[] normals = meshFilter.mesh.normals;
+		Color[] colors = meshFilter.mesh.colors;
 		
 		GL.PushMatrix();
 		
@@ -500,8 +500,8 @@ public class VertexPaintRealTime : MonoBehaviour {
 	private float pressure;
 	// pos = world position of the hit, n = hit normal
 	private void PaintVertices (Vector3 pos, Vector3 n, float strength, float brushRadius) {
-		Vector3[] vertices = m.mesh.vertices;
-		Color[] colors = m.mesh.colors;
+		Vector3[] vertices = meshFilter.mesh.vertices;
+		Color[] colors = meshFilter.mesh.colors;
 		
 		if (modeType == modeTypes.FlowMapPaint) {
 			// smooth out dragdata
@@ -584,7 +584,7 @@ public class VertexPaintRealTime : MonoBehaviour {
 			}
 		}
 		
-		m.mesh.colors = colors;
+		meshFilter.mesh.colors = colors;
 		lastPos = pos;
 	}
 	
@@ -940,12 +940,12 @@ public class VertexPaintRealTime : MonoBehaviour {
 	}
 	
 	private void ClearFlowMap() {
-		Color[] c = new Color[m.mesh.vertices.Length];
+		Color[] c = new Color[meshFilter.mesh.vertices.Length];
 		
 		for (int i = 0; i < c.Length; i ++) {
 			c[i] = new Color(0.5f,0.5f,0,1);
 		}
-		m.mesh.colors = c;
+		meshFilter.mesh.colors = c;
 	}
 	
 	#region Variables
