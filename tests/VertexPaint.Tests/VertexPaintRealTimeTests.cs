@@ -14,8 +14,8 @@ using Xunit;
 // the stand-in's state is static: one test at a time
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// each job typed into the example as a user would; the view starts with world (x, z) at screen pixel (920 + 7.2x, 360 + 7.2z)
-public class JobTests {
+// the painter played through the example as a user would; the view starts with world (x, z) at screen pixel (920 + 7.2x, 360 + 7.2z)
+public class VertexPaintRealTimeTests {
 	// plays the lines and returns what the program printed
 	private static string Type(params string[] lines) {
 		StringWriter output = new StringWriter();
